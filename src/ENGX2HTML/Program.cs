@@ -84,9 +84,9 @@ ENGx2HTML options:
                         filenameInPresent = true;
                         filenameIn = arg.Substring(4);
 
-                        if (filenameIn.IndexOf(@"\") < 0)
+                        if (filenameIn.IndexOf(Path.DirectorySeparatorChar) < 0)
                         {
-                            filenameIn = Directory.GetCurrentDirectory() + @"\" + filenameIn;
+                            filenameIn = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + filenameIn;
                         }
 
                     }
@@ -95,9 +95,9 @@ ENGx2HTML options:
                         filenameOutPresent = true;
                         filenameOut = arg.Substring(5);
 
-                        if (filenameOut.IndexOf(@"\") < 0)
+                        if (filenameOut.IndexOf(Path.DirectorySeparatorChar) < 0)
                         {
-                            filenameOut = Directory.GetCurrentDirectory() + @"\" + filenameOut;
+                            filenameOut = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + filenameOut;
                         }
 
                         if (filenameOut.IndexOf("##DATE##") >= 0)
@@ -106,7 +106,7 @@ ENGx2HTML options:
                             System.Threading.Thread.Sleep(100);
                             try
                             {
-                                string folderName = filenameOut.Substring(0, filenameOut.LastIndexOf(@"\"));
+                                string folderName = filenameOut.Substring(0, filenameOut.LastIndexOf(Path.DirectorySeparatorChar));
                                 Directory.CreateDirectory(folderName);
                             }
                             catch (Exception e)
@@ -432,9 +432,9 @@ ENGx2HTML options:
                                                         else
                                                         {
                                                             string _tempFilename = filenameIn;
-                                                            while (_tempFilename.IndexOf('\\') > 0)
+                                                            while (_tempFilename.IndexOf(Path.DirectorySeparatorChar) >= 0)
                                                             {
-                                                                _tempFilename = _tempFilename.Substring(_tempFilename.IndexOf('\\') + 1);
+                                                                _tempFilename = _tempFilename.Substring(_tempFilename.IndexOf(Path.DirectorySeparatorChar) + 1);
                                                             }
                                                             _tempFilename = _tempFilename.Substring(0, _tempFilename.Length - 3);
                                                             _tempFilename += string.Format("{0:000}", fileno);
@@ -591,19 +591,19 @@ ENGx2HTML options:
                                         string pathIn = "";
                                         string pathOut = "";
 
-                                        pathIn = filenameIn.Substring(0, filenameIn.LastIndexOf(@"\"));
-                                        pathOut = filenameOut.Substring(0, filenameOut.LastIndexOf(@"\"));
+                                        pathIn = filenameIn.Substring(0, filenameIn.LastIndexOf(Path.DirectorySeparatorChar));
+                                        pathOut = filenameOut.Substring(0, filenameOut.LastIndexOf(Path.DirectorySeparatorChar));
 
                                         if ((pathIn.ToUpper().CompareTo(pathOut.ToUpper()) != 0 || restoreFilenammes) && !(dontCopyFiles))
                                         {
 
                                             if (moveFilesToProcessedFolder)
                                             {
-                                                if (!Directory.Exists(pathIn + @"\" + processedFolderName))
+                                                if (!Directory.Exists(pathIn + Path.DirectorySeparatorChar + processedFolderName))
                                                 {
                                                     try
                                                     {
-                                                        Directory.CreateDirectory(pathIn + @"\" + processedFolderName);
+                                                        Directory.CreateDirectory(pathIn + Path.DirectorySeparatorChar + processedFolderName);
                                                     }
                                                     catch (Exception e)
                                                     {
@@ -620,12 +620,12 @@ ENGx2HTML options:
                                                 from = filenameIn.Substring(0, filenameIn.Length - 3) + string.Format("{0:000}", fo.fileNumber);
                                                 if (restoreFilenammes)
                                                 {
-                                                    to = pathOut + @"\" + fo.fileName;
+                                                    to = pathOut + Path.DirectorySeparatorChar + fo.fileName;
                                                 }
                                                 else
                                                 {
-                                                    to = pathOut + @"\" + filenameIn.Substring(filenameIn.LastIndexOf(@"\"),
-                                                            filenameIn.Length - 3 - filenameIn.LastIndexOf(@"\")) + string.Format("{0:000}", fo.fileNumber);
+                                                    to = pathOut + Path.DirectorySeparatorChar + filenameIn.Substring(filenameIn.LastIndexOf(Path.DirectorySeparatorChar),
+                                                            filenameIn.Length - 3 - filenameIn.LastIndexOf(Path.DirectorySeparatorChar)) + string.Format("{0:000}", fo.fileNumber);
                                                 }
 
                                                 try
@@ -634,7 +634,7 @@ ENGx2HTML options:
 
                                                     if (moveFilesToProcessedFolder)
                                                     {
-                                                        string _to = from.Substring(0, from.LastIndexOf(@"\")) + @"\" + processedFolderName + @"\" + from.Substring(from.LastIndexOf(@"\"));
+                                                        string _to = from.Substring(0, from.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + processedFolderName + Path.DirectorySeparatorChar + from.Substring(from.LastIndexOf(Path.DirectorySeparatorChar));
                                                         if (File.Exists(_to))
                                                         {
                                                             File.Delete(_to);
@@ -652,16 +652,16 @@ ENGx2HTML options:
                                             {
                                                 try
                                                 {
-                                                    string _to = filenameIn.Substring(0, filenameIn.LastIndexOf(@"\")) +
-                                                        @"\" + processedFolderName + @"\" + filenameIn.Substring(filenameIn.LastIndexOf(@"\"));
+                                                    string _to = filenameIn.Substring(0, filenameIn.LastIndexOf(Path.DirectorySeparatorChar)) +
+                                                        Path.DirectorySeparatorChar + processedFolderName + Path.DirectorySeparatorChar + filenameIn.Substring(filenameIn.LastIndexOf(Path.DirectorySeparatorChar));
 
                                                     if (File.Exists(_to))
                                                     {
                                                         File.Delete(_to);
                                                     }
 
-                                                    File.Move(filenameIn, filenameIn.Substring(0, filenameIn.LastIndexOf(@"\")) +
-                                                        @"\" + processedFolderName + @"\" + filenameIn.Substring(filenameIn.LastIndexOf(@"\")));
+                                                    File.Move(filenameIn, filenameIn.Substring(0, filenameIn.LastIndexOf(Path.DirectorySeparatorChar)) +
+                                                        Path.DirectorySeparatorChar + processedFolderName + Path.DirectorySeparatorChar + filenameIn.Substring(filenameIn.LastIndexOf(Path.DirectorySeparatorChar)));
 
                                                 }
                                                 catch (Exception e)
