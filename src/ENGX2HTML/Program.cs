@@ -247,18 +247,18 @@ ENGx2HTML options:
                                 if (data[0].ToUpper().StartsWith("UNB") && data[data.Length - 1].ToUpper().StartsWith("UNZ"))
                                 {
                                     int i = 1;
-                                    string id = "";
-                                    string date = "";
-                                    string time = "";
-
-                                    string sender = "";
-                                    string receiver = "";
-
-                                    string freetext = "";
-                                    string datafiles = "";
-
                                     while (data[i].ToUpper().StartsWith("UNH"))
                                     {
+                                        string id = "";
+                                        string date = "";
+                                        string time = "";
+
+                                        string sender = "";
+                                        string receiver = "";
+
+                                        string freetext = "";
+                                        string datafiles = "";
+
                                         string _unh = data[i];
                                         i++;
 

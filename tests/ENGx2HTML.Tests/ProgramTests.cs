@@ -66,6 +66,11 @@ namespace ENGx2HTML.Tests
             Assert.Contains(">Drawings for the bracket</td>", tables[1]);
             Assert.Contains(">001&nbsp;<a href=\"./ABS0001.001\">bracket.stp</a><BR><ul><li> (A1) Bracket &nbsp;&nbsp;&nbsp;&nbsp;&nbsp; [P] Part </li>"
                 + "<li> (A2) Screw &nbsp;&nbsp;&nbsp;&nbsp;&nbsp; [N] Norm part </li></ul>&nbsp;&nbsp;Bracket 3D model</td>", tables[1]);
+
+            Assert.Contains(">Gamma<BR>Otto</td><td width=\"50%\"  colspan=\"3\">ACME<BR>Max</td>", tables[2]);
+            Assert.Contains(">-</td>", tables[2]);
+            Assert.Contains(">002&nbsp;<a href=\"./ABS0001.002\">answer.pdf</a>", tables[2]);
+            Assert.DoesNotContain("bracket.stp", tables[2]);
         }
 
         [Fact]
