@@ -23,7 +23,7 @@ ENGx2HTML options:
 /CreateLinks:{yes | no}
 /DontCopyFiles:{yes | no}
 /MoveSourceFiles:{yes | no}
-/Mail:Server:User~Password~Sender address~ receiver address~""Subject""~""Body""
+/Mail:Server~User~Password~Sender address~ receiver address~""Subject""~""Body""
 /RemoveCrNl:{yes | no}
 /RemoveQmA:{yes | no} (removes ?' before processing the abstract, default is no)
 /I Info

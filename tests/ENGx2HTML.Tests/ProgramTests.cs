@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text.RegularExpressions;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace ENGx2HTML.Tests
@@ -143,6 +144,41 @@ namespace ENGx2HTML.Tests
             run("/In:ABS0001.000", "/Out:report.html", "/RemoveCrNl:yes", "/RemoveQmA:yes");
 
             Assert.Contains("Brackets 3D model", read("report.html"));
+        }
+
+        [Fact]
+        public void MailsANoticeOnceTheReportIsWritten()
+        {
+            string mail = "/Mail:localhost~user~secret~from@acme.example~to@gamma.example~\"Abstract ABS0001\"~\"Converted ##DATE##\"";
+            Assert.Contains("Exception  sending email: ", run("/In:ABS0001.000", "/Out:report.html", "/RemoveCrNl:yes", mail));
+            Assert.True(File.Exists(path("report.html")));
+
+            ProcessStartInfo start = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:25");
+            start.RedirectStandardOutput = true;
+            string received;
+            using (Process server = Process.Start(start))
+            {
+                for (int tries = 0; tries < 100; tries++)
+                {
+                    try
+                    {
+                        new TcpClient("127.0.0.1", 25).Dispose();
+                        break;
+                    }
+                    catch (SocketException)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+                run("/In:ABS0001.000", "/Out:report.html", "/RemoveCrNl:yes", mail);
+                server.Kill();
+                received = server.StandardOutput.ReadToEnd();
+            }
+
+            Assert.Contains("From: from@acme.example", received);
+            Assert.Contains("To: to@gamma.example", received);
+            Assert.Contains("Subject: Abstract ABS0001", received);
+            Assert.Matches(@"Converted \d{8}_\d{6}_\d\b", received);
         }
 
         [Fact]
