@@ -98,6 +98,14 @@ namespace ENGx2HTML.Tests
             Assert.Equal(read("ABS0001.001"), read("bracket.stp"));
             Assert.Equal(read("ABS0001.002"), read("answer.pdf"));
             Assert.Contains("<a href=\"./bracket.stp\">bracket.stp</a>", read("report.html"));
+
+            Directory.CreateDirectory(path("out"));
+            File.WriteAllText(path("ABS0001.000"), read("ABS0001.000").Replace("answer.pdf", "../reply.pdf"));
+            run("/In:ABS0001.000", "/Out:out/report.html", "/RemoveCrNl:yes", "/RestoreFilenames:yes");
+
+            Assert.Equal(read("ABS0001.002"), read("out/reply.pdf"));
+            Assert.False(File.Exists(path("reply.pdf")));
+            Assert.Contains("<a href=\"./reply.pdf\">../reply.pdf</a>", read("out/report.html"));
         }
 
         [Fact]
