@@ -412,7 +412,7 @@ ENGx2HTML options:
                                                         link += list[j].ToString();
                                                     }
 
-                                                    FileObject _fo = new FileObject(fileno, link);
+                                                    FileObject _fo = new FileObject(fileno, Path.GetFileName(link));
                                                     files.Add(_fo);
 
                                                     if (datafiles.Length > 0)
@@ -427,7 +427,7 @@ ENGx2HTML options:
                                                     {
                                                         if (restoreFilenammes)
                                                         {
-                                                            datafiles += @"<a href=""./" + Path.GetFileName(link) + @""">" + link + @"</a><BR>";
+                                                            datafiles += @"<a href=""./" + _fo.fileName + @""">" + link + @"</a><BR>";
                                                         }
                                                         else
                                                         {
@@ -620,7 +620,7 @@ ENGx2HTML options:
                                                 from = filenameIn.Substring(0, filenameIn.Length - 3) + string.Format("{0:000}", fo.fileNumber);
                                                 if (restoreFilenammes)
                                                 {
-                                                    to = pathOut + Path.DirectorySeparatorChar + Path.GetFileName(fo.fileName);
+                                                    to = pathOut + Path.DirectorySeparatorChar + fo.fileName;
                                                 }
                                                 else
                                                 {
