@@ -35,7 +35,7 @@ ENGx2HTML options:
         private static string filenameOut;
         private static bool filenameOutPresent = false;
 
-        private static bool restoreFilenammes = false;
+        private static bool restoreFilenames = false;
         private static bool createLinks = true;
         private static bool showInfo = false;
 
@@ -121,7 +121,7 @@ ENGx2HTML options:
                         string restore = arg.Substring(18).ToUpper();
                         if (restore.CompareTo("YES") == 0)
                         {
-                            restoreFilenammes = true;
+                            restoreFilenames = true;
                         }
                     }
                     else if (arg.ToUpper().StartsWith("/DONTCOPYFILES:"))
@@ -425,7 +425,7 @@ ENGx2HTML options:
 
                                                     if (createLinks)
                                                     {
-                                                        if (restoreFilenammes)
+                                                        if (restoreFilenames)
                                                         {
                                                             datafiles += @"<a href=""./" + _fo.fileName + @""">" + link + @"</a><BR>";
                                                         }
@@ -594,7 +594,7 @@ ENGx2HTML options:
                                         pathIn = filenameIn.Substring(0, filenameIn.LastIndexOf(Path.DirectorySeparatorChar));
                                         pathOut = filenameOut.Substring(0, filenameOut.LastIndexOf(Path.DirectorySeparatorChar));
 
-                                        if ((pathIn.ToUpper().CompareTo(pathOut.ToUpper()) != 0 || restoreFilenammes) && !(dontCopyFiles))
+                                        if ((pathIn.ToUpper().CompareTo(pathOut.ToUpper()) != 0 || restoreFilenames) && !(dontCopyFiles))
                                         {
 
                                             if (moveFilesToProcessedFolder)
@@ -618,7 +618,7 @@ ENGx2HTML options:
                                                 string to = "";
 
                                                 from = filenameIn.Substring(0, filenameIn.Length - 3) + string.Format("{0:000}", fo.fileNumber);
-                                                if (restoreFilenammes)
+                                                if (restoreFilenames)
                                                 {
                                                     to = pathOut + Path.DirectorySeparatorChar + fo.fileName;
                                                 }
