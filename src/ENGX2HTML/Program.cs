@@ -176,13 +176,13 @@ ENGx2HTML options:
                         {
                             try
                             {
-                                emailServer = paras[0].ToString();
-                                emailUser = paras[1].ToString();
-                                emailPasswd = paras[2].ToString();
-                                emailFrom = paras[3].ToString();
-                                emailTo = paras[4].ToString();
-                                emailSubject = paras[5].ToString().Replace(@"""", "");
-                                emailBody = paras[6].ToString().Replace(@"""", "");
+                                emailServer = paras[0];
+                                emailUser = paras[1];
+                                emailPasswd = paras[2];
+                                emailFrom = paras[3];
+                                emailTo = paras[4];
+                                emailSubject = paras[5].Replace(@"""", "");
+                                emailBody = paras[6].Replace(@"""", "");
                                 sendEmail = true;
                             }
                             catch (Exception e)
@@ -236,7 +236,7 @@ ENGx2HTML options:
 
                                 for (int i = 0; i < data.Length; i++)
                                 {
-                                    if (data[i].ToString().Trim().Length != 0)
+                                    if (data[i].Trim().Length != 0)
                                     {
                                         removeList.Add(data[i]);
                                     }
