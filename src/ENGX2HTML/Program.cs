@@ -259,7 +259,6 @@ ENGx2HTML options:
                                         string freetext = "";
                                         string datafiles = "";
 
-                                        string _unh = data[i];
                                         i++;
 
                                         if (!data[i].ToUpper().StartsWith("MID"))
